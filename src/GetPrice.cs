@@ -1,0 +1,42 @@
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+
+public class GetPrice : MonoBehaviour
+{
+    public TMP_Text mytext;
+    public TMP_Text gemsText;
+    private float gemsAmount;
+    private float updatedPrice;
+    private float price;
+
+
+
+    void Start()
+    {
+        updatedPrice = gemsAmount - price;
+    }
+
+    // Update is called once per frame
+
+    void Update()
+    {
+
+    }
+    public void getPrice()
+    {
+
+        if (updatedPrice >= price)
+        {
+            price = float.Parse(mytext.text);
+            gemsAmount = float.Parse(gemsText.text);
+            updatedPrice = gemsAmount - price;
+            gemsText.text = updatedPrice.ToString();
+        }
+        else
+        {
+            Debug.Log("Not enough gems");
+        }
+    }
+}
