@@ -38,12 +38,12 @@ public class ExpPass : MonoBehaviour
             s.maxValue = neededLevel;
             s.value = DBmanager.LevelInt;
 
-            item.GetComponentInChildren<Button>().interactable = neededLevel <= DBmanager.LevelInt;
+            item.GetComponentInChildren<Button>(true).interactable = neededLevel <= DBmanager.LevelInt;
             if (neededLevel <= DBmanager.LevelInt)
-                item.GetComponentInChildren<Button>().gameObject.SetActive(!DBmanager.ExpPassCollected.Contains(neededLevel));
+                item.GetComponentInChildren<Button>(true).gameObject.SetActive(!DBmanager.ExpPassCollected.Contains(neededLevel));
 
-            item.GetComponentInChildren<Button>()?.onClick.RemoveAllListeners();
-            item.GetComponentInChildren<Button>()?.onClick.AddListener(() => CollectExpPass(curIndex));
+            item.GetComponentInChildren<Button>(true)?.onClick.RemoveAllListeners();
+            item.GetComponentInChildren<Button>(true)?.onClick.AddListener(() => CollectExpPass(curIndex));
 
         }
     }

@@ -11,7 +11,7 @@ public class TrailMgr : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-
+        trailPoolParent = SceneData.holder.trailCollidersParent;
     }
 
     // Update is called once per frame

@@ -1,0 +1,4 @@
+public static class CollectablesData
+{
+    public enum ResourceType { Metal, Oxygen }
+}
