@@ -20,8 +20,7 @@ public class LogInTests : Play
         Assert.Contains("Strong password", Find("messageTxt").GetComponent<Text>().text);
         Assert.False(server.accounts.ContainsKey("newcomer"));
 
-        DBmanager.SetXp(0, true);
-        DBmanager.GetBuildingStates("[]");
+        FreshStart();
         Run("type reg_password 12345", "click regBtn");
         var account = server.accounts["newcomer"];
         Assert.Equal("Main Hall", JsonConvert.DeserializeObject<List<BuildingState>>(account["buildings"]).Single().id);

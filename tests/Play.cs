@@ -48,13 +48,18 @@ public abstract class Play
         Run("type login_username " + name, "type login_password " + password, "click loginBtn");
     }
 
+    // The game's statics as a fresh start has them: nobody has played before.
+    protected static void FreshStart()
+    {
+        DBmanager.SetXp(0, true);
+        DBmanager.GetBuildingStates("[]");
+    }
+
     // A new account, registered through the log-in scene and logged into: the base scene shows it.
     protected static string NewPlayer()
     {
         string name = "pilot" + ++players;
-        // The game's statics as a fresh start has them: nobody has played before.
-        DBmanager.SetXp(0, true);
-        DBmanager.GetBuildingStates("[]");
+        FreshStart();
         Load(0);
         Run("type reg_username " + name, "type reg_password secret1", "click regBtn");
         LogIn(name);
