@@ -53,7 +53,7 @@ namespace UnityEngine
                 Send(b, "FixedUpdate");
             foreach (var b in Behaviours(true))
                 Send(b, "Update");
-            foreach (var c in objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).ToList())
+            foreach (var c in Object.FindObjectsOfType<Component>())
                 c.EngineUpdate();
             foreach (var c in coroutines.ToList())
                 if (!Step(c))
@@ -71,8 +71,8 @@ namespace UnityEngine
             }
         }
 
-        static List<MonoBehaviour> Behaviours(bool started) =>
-            objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<MonoBehaviour>().Where(b => b.started == started).ToList();
+        static MonoBehaviour[] Behaviours(bool started) =>
+            Object.FindObjectsOfType<MonoBehaviour>().Where(b => b.started == started).ToArray();
 
         // Calls a script's message, such as Start or OnMouseDown, if it has one; an exception is logged.
         internal static void Send(Component component, string message)
