@@ -12,6 +12,11 @@ public class Building : MonoBehaviour
         RefreshData();
     }
 
+    void OnDestroy()
+    {
+        DBmanager.OnStateChanged.RemoveListener(RefreshData);
+    }
+
     void RefreshData()
     {
         foreach (var buildingState in DBmanager.buildingStates)

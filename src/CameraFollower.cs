@@ -27,6 +27,7 @@ public class CameraFollower : MonoBehaviour
 
     void SetAutoOffset()
     {
+        if (autoOffset)
             offset = transform.position - target.position;
     }
 }

@@ -39,15 +39,18 @@ public class CollectBtn : MonoBehaviour
     async void OnClick()
     {
         collectableAmount = (System.DateTime.UtcNow - lastCollected).TotalSeconds * productionRate;
+        double collectedAmount = collectableAmount;
+        // Nothing is left to collect while the network time is on its way.
+        lastCollected = System.DateTime.UtcNow;
         lastCollected = await DBmanager.GetNetworkTime();
         switch (resourceType)
         {
             case CollectablesData.ResourceType.Metal:
-                DBmanager.SetMetal(DBmanager.Metal + (int)collectableAmount,false);
+                DBmanager.SetMetal(DBmanager.Metal + (int)collectedAmount,false);
                 
                 break;
             case CollectablesData.ResourceType.Oxygen:
-                DBmanager.SetOxygen(DBmanager.Oxygen + (int)collectableAmount, false);
+                DBmanager.SetOxygen(DBmanager.Oxygen + (int)collectedAmount, false);
                 break;
         }
 

@@ -77,10 +77,10 @@ public class DBmanager : MonoBehaviour
         //Setting the Leap Indicator, Version Number and Mode values
         ntpData[0] = 0x1B; //LI = 0 (no warning), VN = 3 (IPv4 only), Mode = 3 (Client Mode)
 
-        var addresses = System.Net.Dns.GetHostEntry(ntpServer).AddressList;
+        var addresses = (await System.Net.Dns.GetHostEntryAsync(ntpServer)).AddressList;
 
         //The UDP port number assigned to NTP is 123
-        var ipEndPoint = new System.Net.IPEndPoint(addresses[0], 123);
+        var ipEndPoint = new System.Net.IPEndPoint(addresses.First(address => address.AddressFamily == System.Net.Sockets.AddressFamily.InterNetwork), 123);
         //NTP uses UDP
 
         using (var socket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork, System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp))
@@ -92,7 +92,7 @@ public class DBmanager : MonoBehaviour
             socket.ReceiveTimeout = 3000;
 
             socket.Send(ntpData);
-            socket.Receive(ntpData);
+            await Task.Run(() => socket.Receive(ntpData));
             socket.Close();
         }
         //Offset to get to the "Transmit Timestamp" field (time at which the reply 
@@ -114,7 +114,7 @@ public class DBmanager : MonoBehaviour
         //**UTC** time
         var networkDateTime = (new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).AddMilliseconds((long)milliseconds);
 
-        return networkDateTime.ToLocalTime();
+        return networkDateTime;
     }
 
     static uint SwapEndianness(ulong x)
@@ -167,6 +167,7 @@ public class DBmanager : MonoBehaviour
         WWWForm form = new WWWForm();
         form.AddField("name", username);
         form.AddField("coins", newValue);
+        int oldCoins = coins;
         coins = newValue;
         if (justOffline)
             return;
@@ -182,6 +183,7 @@ public class DBmanager : MonoBehaviour
             }
             else
             {
+                coins = oldCoins;
                 Debug.Log("Response : " + www.downloadHandler.text);
                 Debug.LogWarning("Failed to set coins to " + newValue);
             }
@@ -482,7 +484,7 @@ public class DBmanager : MonoBehaviour
         inventory = new List<InventoryEntry>();
         foreach (var invEntry in oldInventory)
         {
-            if (invEntry.Item == item)
+            if (invEntry.Item == item && --invEntry.Count < 1)
             { 
                 continue; 
             }
@@ -491,7 +493,7 @@ public class DBmanager : MonoBehaviour
                 inventory.Add(invEntry);
             }
         }
-        if (inventory.Count == oldInventory.Count)
+        if (!oldInventory.Any(invEntry => invEntry.Item == item))
             Debug.LogError("No item was removed from inventory");
         await UpdateInventoryToServer();
         OnStateChanged.Invoke();

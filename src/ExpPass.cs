@@ -23,6 +23,11 @@ public class ExpPass : MonoBehaviour
         RefreshData();
     }
 
+    void OnDestroy()
+    {
+        DBmanager.OnStateChanged.RemoveListener(RefreshData);
+    }
+
     private void RefreshData()
     {
         for (int i = 0; i < items.Length; i++)

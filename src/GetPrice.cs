@@ -27,7 +27,7 @@ public class GetPrice : MonoBehaviour
     public void getPrice()
     {
 
-        if (updatedPrice >= price)
+        if (float.Parse(gemsText.text) >= float.Parse(mytext.text))
         {
             price = float.Parse(mytext.text);
             gemsAmount = float.Parse(gemsText.text);

@@ -16,6 +16,11 @@ public class HumanInteractor : MonoBehaviour
         Refresh();
     }
 
+    void OnDestroy()
+    {
+        Selector.OnSelectedChanged.RemoveListener(OnSelectionChanged);
+    }
+
     private void OnSelectionChanged()
     {
         Toggle(Selector.selectedHuman == this);

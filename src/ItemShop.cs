@@ -26,7 +26,7 @@ public class ItemShop : MonoBehaviour
         statTxt.text = selectedItem.stat+"";
         priceTxt.text = selectedItem.price + "";
         gemTxt.text = selectedItem.gems + "";
-        buyBtn.interactable = selectedItem.price < DBmanager.Coins && selectedItem.gems < DBmanager.Gems;
+        buyBtn.interactable = selectedItem.price <= DBmanager.Coins && selectedItem.gems <= DBmanager.Gems;
     }
 
     public async void BuySelected()

@@ -28,7 +28,11 @@ public class Joystick : MonoBehaviour
         deltaPos = new Vector2(Mathf.Clamp(deltaPos.x, -maxDist, maxDist), Mathf.Clamp(deltaPos.y, -maxDist, maxDist));
 
         var val = new Vector2(deltaPos.x / maxDist, deltaPos.y / maxDist);
-        if (val.magnitude < 0.1f) return;
+        if (val.magnitude < 0.1f)
+        {
+            input = Vector2.zero;
+            return;
+        }
 
         input = val;
         input = input.magnitude > 1? input.normalized : input;

@@ -19,6 +19,14 @@ public class NetPlayer : NetworkBehaviour
         if (isLocalPlayer)
         {
             joyInput = localPlayerController.joystick.input;
+            CmdUpdateJoyInput(joyInput);
         }
+    }
+
+    [Command]
+    // gets called on server
+    void CmdUpdateJoyInput(Vector2 input)
+    {
+        joyInput = input;
     }
 }

@@ -50,7 +50,7 @@ public class NetworkTrail : NetworkBehaviour
             {
                 try
                 {
-                    if (isCloseEnough(Positions[i], actualPositions[i + h]))
+                    if (i + h < actualPositions.Length && isCloseEnough(Positions[i], actualPositions[i + h]))
                     {
                         passed = true;
                         break;

@@ -40,6 +40,11 @@ public class SelectedItemMenu : MonoBehaviour
         collectBtn.btn.onClick.AddListener(OnCollect);
     }
 
+    void OnDestroy()
+    {
+        Selector.OnSelectedChanged.RemoveListener(OnSelectionChanged);
+    }
+
     void OnSelectionChanged()
     {
         if (Selector.selectedBuilding != null)

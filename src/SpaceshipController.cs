@@ -98,10 +98,10 @@ public class SpaceshipController : NetworkBehaviour
 
 
         // Check for State Synchronization
-        if (isLocalPlayer)
+        if (isLocalPlayer && !isServer)
         {
             // At most one validation per 100 ms bucket. It is tagged with the bucket time, not the
-            // exact time.
+            // exact time. The host's own ship is the server's state, so it has nothing to validate.
             if (lastClientUpdateTime < roundedTime)
             {
                 CmdValidateMovement(roundedTime, _currStatePayload.Position, _currStatePayload.Rotation,
@@ -152,7 +152,7 @@ public class SpaceshipController : NetworkBehaviour
         for (int i = 0; i < netLag; i++)
         {
             // predict latest pos
-            latestPos += new Vector3(0, movingSpeed);
+            latestPos += latestRot * new Vector3(0, movingSpeed);
             latestRot = Quaternion.Lerp(
             latestRot,
             getTurnAngle(input),
@@ -248,7 +248,7 @@ public class SpaceshipController : NetworkBehaviour
         for (int i = 0; i < netLag; i++)
         {
             // predict latest pos
-            latestPos += new Vector3(0, movingSpeed);
+            latestPos += latestRot * new Vector3(0, movingSpeed);
             latestRot = Quaternion.Lerp(
             latestRot,
             getTurnAngle(input),

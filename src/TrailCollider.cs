@@ -6,12 +6,12 @@ public class TrailCollider : MonoBehaviour
     public float radius;
     public Color gizmoColor = Color.red;
     /// <summary>
-    /// Sweeps a circle upward each frame. Physics2D.CircleCast has unlimited distance by default.
+    /// Casts a circle at its point each frame, over no distance, so only what touches the point is hit.
     /// Hits anywhere under the owning ship's root are skipped.
     /// </summary>
     void Update()
     {
-        RaycastHit2D hit = Physics2D.CircleCast(transform.position, radius, Vector2.up);
+        RaycastHit2D hit = Physics2D.CircleCast(transform.position, radius, Vector2.up, 0f);
         if (hit.collider != null)
         {
             if (hit.transform.root == trailMgr.transform)

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -115,6 +116,12 @@ public class BaseTests : Play
         Run("tap human");
         Assert.All(new[] { "upgradeMenuBtn", "infoBtn", "collectBtn", "joinHallBtn", "infoMenu" }, name => Assert.Null(Find(name)));
         Assert.Equal("Welcome back, commander!", Text("humanTalk"));
+
+        bool oldHumanClosed = false;
+        Find("human").GetComponent<HumanInteractor>().OnClose.AddListener(() => oldHumanClosed = true);
+        Load(1);
+        Run("tap Main Hall");
+        Assert.False(oldHumanClosed);
     }
 
     [Fact]
@@ -151,6 +158,19 @@ public class BaseTests : Play
         Assert.InRange(DBmanager.Metal, (int)(before - last).TotalSeconds, (int)(after - last).TotalSeconds);
         Assert.Equal(DBmanager.Metal.ToString(), server.accounts[name]["metal"]);
         Assert.True(JsonConvert.DeserializeObject<List<BuildingState>>(server.accounts[name]["buildings"]).Single().lastCollectedTimestamp > last);
+
+        int metal = DBmanager.Metal;
+        Run("wait 60");
+        var collect = Find("collectBtn").GetComponent<Button>();
+        lock (server.accounts)
+        {
+            // The server holds the network time back: the next frame leaves nothing to collect.
+            collect.onClick.Invoke();
+            Player.Frame();
+            Assert.False(collect.interactable);
+        }
+        Run("wait 0");
+        Assert.InRange(DBmanager.Metal, metal + 1, metal + 2);
     }
 
     [Fact]
@@ -168,6 +188,12 @@ public class BaseTests : Play
         DBmanager.SetXp(36200);
         Run("wait 0", "click claim1");
         Assert.Equal(("115", "10,20"), (server.accounts[name]["gems"], server.accounts[name]["expPass"]));
+
+        var oldGoal = Find("goal0").GetComponent<TMP_Text>();
+        Load(1);
+        oldGoal.text = "";
+        DBmanager.OnStateChanged.Invoke();
+        Assert.Equal("", oldGoal.text);
     }
 
     [Fact]
@@ -181,6 +207,9 @@ public class BaseTests : Play
         Assert.Equal("Laser", JsonConvert.DeserializeObject<List<InventoryEntry>>(server.accounts[name]["inventory"]).Single().Item);
         Run("click Shield");
         Assert.Equal("buyBtn can't be clicked.\n", Run("click buyBtn"));
+        server.accounts.Remove(name);
+        Run("click Laser", "click buyBtn");
+        Assert.Equal(800, DBmanager.Coins);
 
         Assert.Equal(200, Inventory.GetInventoryItem("Laser").price);
         Assert.Null(Inventory.GetInventoryItem("Cannon"));
@@ -190,11 +219,14 @@ public class BaseTests : Play
     public void SellingSendsTheTradeAndTakesTheItem()
     {
         string name = NewPlayer();
-        Run("click buyBtn");
+        Run("click buyBtn", "click buyBtn");
         DBmanager.SellItem("Laser", 150, 10, 0, 0);
         Run("wait 0");
         var trade = server.trades.Last();
         Assert.Equal((name, "Laser", "150"), (trade["name"], trade["item"], trade["coins"]));
+        Assert.Equal(1, DBmanager.Inventory.Single().Count);
+        DBmanager.SellItem("Laser", 150, 10, 0, 0);
+        Run("wait 0");
         Assert.Empty(DBmanager.Inventory);
         Assert.Equal("[]", server.accounts[name]["inventory"]);
     }
@@ -221,6 +253,11 @@ public class BaseTests : Play
     public void GetPriceTakesThePriceFromTheGems()
     {
         NewPlayer();
+        var gems = Find("gemsText").GetComponent<TMP_Text>();
+        gems.text = "20";
+        Run("click getPriceBtn");
+        Assert.Equal("20", gems.text);
+        gems.text = "100";
         Run("click getPriceBtn");
         Assert.Equal("70", Text("gemsText"));
     }

@@ -21,6 +21,8 @@ public class FlightTests : Play
         Vector3 step = ship.transform.position - start;
         Assert.True(step.x > 0.9f && step.x > 10 * step.y, step.ToString());
         Assert.True(Vector3.Distance(Find("camera").transform.position, ship.transform.position) < Vector3.Distance(camera, ship.transform.position));
+        Assert.NotEmpty(ship.serverStateBuffer);
+        Assert.Equal(Vector3.zero, ship.Detour);
 
         Assert.Equal(ship.trailMgr.positions, Object.FindObjectsOfType<TrailCollider>().Select(c => c.transform.position));
         Assert.Equal(new[] { ship.transform.position.ToString(), ((int)(Time.time * 1000)).ToString(), "0 ms" }, GUI.labels);
@@ -81,6 +83,11 @@ public class FlightTests : Play
         Run("wait 10");
         Assert.True(client.Detour.magnitude < 0.01f);
         Assert.Equal(x + 2, client.transform.position.x, 2);
+
+        // Sent 40 ms ago heading right: two steps along the heading.
+        Deliver(client, "RpcRubberBand", Vector2.zero, client.transform.position + client.DetourError, Quaternion.AngleAxis(-90, Vector3.forward), new Vector3[0], (double)((int)(Time.time * 1000) - 40));
+        Assert.Equal(0.2f, client.Detour.x, 3);
+        Assert.Equal(0f, client.Detour.y, 3);
     }
 
     [Fact]
@@ -94,6 +101,11 @@ public class FlightTests : Play
         Assert.True(early.x > 0 && early.x < 10);
         Run("wait 100");
         Assert.True(Vector3.Distance(remote.transform.position, new Vector3(10, 10) - remote.DetourError) < 0.01f);
+
+        // Sent 52 ms ago heading right: ten steps along the heading.
+        Deliver(remote, "RpcUpdatePosition", Vector2.zero, new Vector3(10, 10), Quaternion.AngleAxis(-90, Vector3.forward), (double)((int)(Time.time * 1000) - 52));
+        Run("wait 100");
+        Assert.True(Vector3.Distance(remote.transform.position, new Vector3(11, 10) - remote.DetourError) < 0.01f);
     }
 
     [Fact]

@@ -279,7 +279,7 @@ namespace UnityEngine
     // No physics world stands in: a cast hits no collider.
     public static class Physics2D
     {
-        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction) => new RaycastHit2D();
+        public static RaycastHit2D CircleCast(Vector2 origin, float radius, Vector2 direction, float distance = float.PositiveInfinity) => new RaycastHit2D();
     }
 
     public static class Gizmos

@@ -1,5 +1,5 @@
 // Stand-in for Unity's player loop and what hangs on it: the frame, async continuations, coroutines,
-// scene loading (SceneManager), Resources and PlayerPrefs.
+// scene loading (SceneManager, with OnDestroy for the objects of the scene it unloads), Resources and PlayerPrefs.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -64,6 +64,8 @@ namespace UnityEngine
             if (sceneToLoad is int index)
             {
                 sceneToLoad = null;
+                foreach (var c in objects.SelectMany(o => o.components).ToList())
+                    Send(c, "OnDestroy");
                 objects.Clear();
                 coroutines.Clear();
                 sceneLoaded = true;
