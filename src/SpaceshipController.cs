@@ -189,7 +189,7 @@ public class SpaceshipController : NetworkBehaviour
     void CmdValidateMovement(int time, Vector3 position, Quaternion rotation, Vector2 input)
     {
         // Returns without any check until the server has buffered its first state.
-        StatePayload _cuurStatePayload = new StatePayload(time, position, rotation, input);
+        StatePayload _clientPayload = new StatePayload(time, position, rotation, input);
         if (serverStateBuffer.Count < 1)
         {
             Debug.Log("still Initiating server buffer");
@@ -198,7 +198,7 @@ public class SpaceshipController : NetworkBehaviour
         StatePayload _serverPayload = serverStateBuffer.Values.Last();
 
         // The server adopts the client's reported input for its own steps.
-        joyInput = _cuurStatePayload.Input;
+        joyInput = _clientPayload.Input;
 
         StatePayload _correctedPayload;
         if (!serverStateBuffer.ContainsKey(time))
@@ -219,7 +219,7 @@ public class SpaceshipController : NetworkBehaviour
         else
             _correctedPayload = serverStateBuffer[time];
 
-        Vector3 positionError = _correctedPayload.Position - _cuurStatePayload.Position;
+        Vector3 positionError = _correctedPayload.Position - _clientPayload.Position;
         int clientServerDiff = _serverPayload.Time - time;
 
         // Pulls back when the error is 0.2 units or more, or when the client is 500 ms or more
