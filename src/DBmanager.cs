@@ -112,7 +112,7 @@ public class DBmanager : MonoBehaviour
         var milliseconds = (intPart * 1000) + ((fractPart * 1000) / 0x100000000L);
 
         //**UTC** time
-        var networkDateTime = (new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).AddMilliseconds((long)milliseconds);
+        var networkDateTime = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds(milliseconds);
 
         return networkDateTime;
     }
@@ -152,7 +152,7 @@ public class DBmanager : MonoBehaviour
             }
         }
         
-        level = Mathf.Sqrt((float)Mathf.Clamp(xp, 100, float.PositiveInfinity)/100);
+        level = Mathf.Sqrt(Mathf.Clamp(xp, 100, float.PositiveInfinity)/100);
         if(level==LevelInt)
             level-= 0.1f;
         
@@ -357,9 +357,8 @@ public class DBmanager : MonoBehaviour
         Debug.Log("Updating buildings data, isNull: "+ (buildingStates == null));
         if (buildingStates == null)
             buildingStates = new List<BuildingState>();
-        bool success = true;
         OnStateChanged.Invoke();
-        return success;
+        return true;
     }
 
     public async static Task AddBuilding(BuildingData buildingData)

@@ -32,8 +32,7 @@ public class ExpPass : MonoBehaviour
     {
         for (int i = 0; i < items.Length; i++)
         {
-            int curIndex = 0 ;
-            curIndex = i;
+            int curIndex = i;
             int neededLevel = (i + 1) * 10;
             Transform item = items[i];
             item.GetChild(1).GetComponent<TMP_Text>().text = "Reach Level " + neededLevel;

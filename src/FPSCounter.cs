@@ -8,9 +8,7 @@ public class FPSCounter : MonoBehaviour
     private float t = 0;
     public void Update()
     {
-        float timeCount=0.0f;
-        timeCount = (int)(1.0f / Time.unscaledDeltaTime);
-        fps=(int)timeCount;
+        fps=(int)(1.0f / Time.unscaledDeltaTime);
         if (t<0.2f)
         {
             t=t+Time.deltaTime;

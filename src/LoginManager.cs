@@ -50,7 +50,7 @@ public class LoginManager : MonoBehaviour
             if (otherUI != null)
                 otherUI.ErrorAuth();
             return;
-        };
+        }
 
         StartCoroutine(LoginPlayer());
     }

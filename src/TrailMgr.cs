@@ -29,7 +29,7 @@ public class TrailMgr : MonoBehaviour
             int _extra_count = _count - trailsPool.Count;
             for (int i = 0; i < _extra_count; i++)
             {
-                GameObject obj = Instantiate(trailColliderObj, trailPoolParent) as GameObject;
+                GameObject obj = Instantiate(trailColliderObj, trailPoolParent);
                 obj.GetComponent<TrailCollider>().trailMgr = this;
                 trailsPool.Add(obj);
             }
